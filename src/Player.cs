@@ -398,3 +398,59 @@ public class Player : MonoBehaviour
         EndPaste();
     }
 }
+
+/// <summary>
+/// The ghost of an earlier life. Each physics step it replays the next record that Player.Copy wrote
+/// to the file way, and it is removed when the record runs out.
+/// </summary>
+public class PlayerCopy : MonoBehaviour
+{
+    public FileStream way;
+
+    private StreamReader reader;
+    private Animator anim;
+    private bool pick;
+
+    private void Start()
+    {
+        reader = new StreamReader(way);
+        anim = GetComponent<Animator>();
+    }
+
+    private void FixedUpdate()
+    {
+        string record = reader.ReadLine();
+
+        // A pickup is logged between two position records, so it is replayed with the next one.
+        if (record == "Pick")
+        {
+            pick = true;
+            record = reader.ReadLine();
+        }
+
+        if (record == null)
+        {
+            Destroy(gameObject);
+            return;
+        }
+
+        // x|y|z|rotY|state, where rotY is the y component of a rotation about y only.
+        string[] values = record.Split('|');
+        float rot_y = float.Parse(values[3]);
+        transform.position = new Vector3(float.Parse(values[0]), float.Parse(values[1]), float.Parse(values[2]));
+        transform.rotation = new Quaternion(0, rot_y, 0, Mathf.Sqrt(1 - rot_y * rot_y));
+
+        anim.SetBool("IsJump", values[4].Contains("j"));
+        anim.SetBool("IsWalk", values[4].Contains("w"));
+        anim.SetBool("IsHit", values[4].Contains("h"));
+    }
+
+    private void OnTriggerStay(Collider other)
+    {
+        if (other.gameObject.tag == "Loot" && pick)
+        {
+            other.gameObject.GetComponent<Loot>().Destroy();
+            pick = false;
+        }
+    }
+}
