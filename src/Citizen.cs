@@ -149,14 +149,14 @@ public class Citizen : MonoBehaviour
         }
 
         // More than one collider means something besides this citizen's own collider is under it,
-        // so it is grounded. Note that a true result sets IsJump.
+        // so it is grounded.
         if (Physics.OverlapSphere(transform.position - new Vector3(0, 0.5f, 0), 0.1f).Length > 1)
         {
-            anim.SetBool("IsJump", true);
+            anim.SetBool("IsJump", false);
         }
         else
         {
-            anim.SetBool("IsJump", false);
+            anim.SetBool("IsJump", true);
         }
 
         // Weapon hitboxes stay live only while swinging.
