@@ -102,9 +102,9 @@ namespace UnityEngine.AI
 
         private void Update()
         {
-            float left = Vector3.Distance(transform.position, destination), step = speed * Time.deltaTime;
             if (going)
             {
+                float left = Vector3.Distance(transform.position, destination), step = speed * Time.deltaTime;
                 transform.position = left <= step ? destination : transform.position + (destination - transform.position) * (step / left);
             }
         }
