@@ -93,6 +93,7 @@ public class Player : MonoBehaviour
 
         if(HP <= 0)
         {
+            EndCopy();
             Application.LoadLevel(Application.loadedLevel);
         }
     }

@@ -90,13 +90,15 @@ public class Jobs
         Assert.True(player.transform.position.y > 1);
         Assert.True(player.GetComponent<Animator>().GetBool("IsJump"));
         float lowest = 0;
-        for (int i = 0; i < 1000 && player != null; i++)
+        int frames = 12;
+        for (; frames < 1000 && player != null; frames++)
         {
             lowest = Math.Min(lowest, player.transform.position.y);
             Frames(1, "Horizontal");
         }
         Assert.True(player == null && lowest < -10);
         Assert.Equal(100, GameObject.FindGameObjectWithTag("Player").GetComponent<Player>().HP);
+        Assert.Equal(frames, File.ReadAllLines(Scenes.Records + "0.txt").Length);
     }
 
     [Fact]
