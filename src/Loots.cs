@@ -13,7 +13,7 @@ public class Loot : MonoBehaviour
     
     public float DestroySpeed;
 
-    private bool destroying = false;
+    internal bool destroying = false;
 
     private void Update()
     {

@@ -151,7 +151,7 @@ public class Player : MonoBehaviour
 
     private void OnTriggerStay(Collider other)
     {
-        if(other.gameObject.tag == "Loot" && pick != 0)
+        if(other.gameObject.tag == "Loot" && pick != 0 && !other.gameObject.GetComponent<Loot>().destroying)
         {
             Inventory += other.gameObject.GetComponent<Loot>().Name;
             other.gameObject.GetComponent<Loot>().Destroy();

@@ -140,7 +140,7 @@ public class Jobs
         Frames(15, "Horizontal", -1);
         Assert.False(gem.Marker.activeSelf);
         Frames(15, "Horizontal");
-        Frames(1, "Pick");
+        Frames(3, "Pick");
         Assert.Equal("Gem", player.GetComponent<Player>().Inventory);
         Assert.True(gem.transform.localScale.x < 1);
         Frames(30);
