@@ -246,12 +246,9 @@ public class Citizen : MonoBehaviour
         DialogueObject.transform.GetChild(0).GetChild(0).GetComponent<Text>().text = "";
     }
 
-    /// <summary>
-    /// Speed-ups between swings are timed with fixedDeltaTime even though this runs from Update.
-    /// </summary>
     private void Attack()
     {
-        attack_timer -= Time.fixedDeltaTime;
+        attack_timer -= Time.deltaTime;
 
         if (attack != 0 && attack_timer <= 0)
         {

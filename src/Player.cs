@@ -218,7 +218,7 @@ public class Player : MonoBehaviour
     {
         attack = Input.GetAxis("Attack");
 
-        attack_timer -= Time.fixedDeltaTime;
+        attack_timer -= Time.deltaTime;
 
         if (attack != 0 && attack_timer <= 0)
         {
