@@ -309,10 +309,13 @@ public class Player : MonoBehaviour
         }
         else
         {
-            // With no conversation partner, this closes the bubble through any citizen, and it
-            // needs at least one citizen to exist.
+            // With no conversation partner, this closes the bubble through any citizen, if one
+            // exists.
             talk_to = GameObject.FindGameObjectWithTag("Citizen");
-            talk_to.GetComponent<Citizen>().EndSay();
+            if (talk_to != null)
+            {
+                talk_to.GetComponent<Citizen>().EndSay();
+            }
         }
     }
 

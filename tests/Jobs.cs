@@ -161,6 +161,13 @@ public class Jobs
         Frames(20, "Vertical", -1);
         Assert.False(bubble.GetComponent<SpriteRenderer>().enabled);
         Assert.False(speaker.GetComponent<AudioSource>().isPlaying);
+        foreach (GameObject citizen in GameObject.FindGameObjectsWithTag("Citizen"))
+        {
+            UnityEngine.Object.Destroy(citizen);
+        }
+        Frames(1);
+        Frames(1, "Attack");
+        Assert.True(GameObject.FindGameObjectWithTag("Player").GetComponent<Animator>().GetBool("IsHit"));
     }
 
     [Fact]
