@@ -324,11 +324,11 @@ public class Player : MonoBehaviour
         try
         {
             // CreateNew throws if the file exists, so the method retries with the next number
-            // until a free one is found. Any other failure makes this recurse without end.
+            // until a free one is found. Any other failure is thrown on.
             write_file = new FileStream(CopyPath + copy_count + CopyType, FileMode.CreateNew, FileAccess.Write);
             writer = new StreamWriter(write_file);
         }
-        catch
+        catch (IOException) when (Path.Exists(CopyPath + copy_count + CopyType))
         {
             copy_count++;
             StartCopy();

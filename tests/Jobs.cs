@@ -285,10 +285,15 @@ public class Jobs
         Console.SetOut(output);
         GameObject player = Town(records);
         Frames(10, "Horizontal");
-        Console.SetOut(console);
-        Assert.Contains("Can't paste!!!", output.ToString());
         Assert.True(File.Exists(records + "1.txt"));
         Assert.Equal(1, player.transform.position.x, 2);
+        player.GetComponent<Player>().HP = 0;
+        Frames(1);
+        Directory.Delete(records, true);
+        Frames(1);
+        Console.SetOut(console);
+        Assert.Contains("Can't paste!!!", output.ToString());
+        Assert.Contains("DirectoryNotFoundException", output.ToString());
     }
 
     [Fact]
