@@ -11,6 +11,9 @@ public class DialogueFollow : MonoBehaviour
 
     private void LateUpdate()
     {
-        transform.position = Follow.transform.position + Position;
+        if (Follow != null)
+        {
+            transform.position = Follow.transform.position + Position;
+        }
     }
 }
