@@ -289,21 +289,21 @@ public class Citizen : MonoBehaviour
         }
         else
         {
-            bool x_bool = false, y_bool = false;
-
-            if (Random.Range(0, 2) == 1)
-            {
-                x_bool = true;
-            }
+            bool y_bool = false, x_bool = false;
 
             if (Random.Range(0, 2) == 1)
             {
                 y_bool = true;
             }
+
+            if (Random.Range(0, 2) == 1)
+            {
+                x_bool = true;
+            }
             
             MovePoint = new Vector2(new_follow.transform.position.x, new_follow.transform.position.z);
 
-            if (x_bool)
+            if (y_bool)
             {
                 MovePoint += new Vector2(0, 25);
             } else
@@ -311,7 +311,7 @@ public class Citizen : MonoBehaviour
                 MovePoint += new Vector2(0, -25);
             }
 
-            if (y_bool)
+            if (x_bool)
             {
                 MovePoint += new Vector2(25, 0);
             }
