@@ -97,9 +97,6 @@ public class LOGO_SCRIPT : MonoBehaviour
                 if (index1 >= 7)
                 {
                     GameObject.Find("Logo").GetComponent<Image>().color = new Color(1, 1, 1, GameObject.Find("Logo").GetComponent<Image>().color.a + 0.2f);
-                    // Returns early, but this is the last statement of the branch, so it skips
-                    // nothing.
-                    return;
                 }
             }
         }
