@@ -22,7 +22,7 @@ public class CoffinDance : MonoBehaviour
     }
 
     /// <summary>
-    /// Not called here; presumably driven by an animation event.
+    /// Called by an animation event at the end of each dance clip.
     /// </summary>
     private void NewAnim()
     {
